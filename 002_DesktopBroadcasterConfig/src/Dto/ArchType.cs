@@ -1,0 +1,8 @@
+namespace DesktopBroadcaster.Config.Dto
+{
+    public enum ArchType
+    {
+        x86 = 0,
+        x64 = 1
+    }
+}

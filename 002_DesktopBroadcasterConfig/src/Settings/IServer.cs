@@ -1,0 +1,7 @@
+namespace DesktopBroadcaster.Config.Settings
+{
+    public interface IServer
+    {
+        string Url { get; set; }
+    }
+}
