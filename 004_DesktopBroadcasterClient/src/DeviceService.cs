@@ -487,8 +487,8 @@ namespace DesktopBroadcaster.Client
             // current position being compared.
             var screenChange = setSettings.Window.Position.HasValue && configuration.Settings.Window.Position != setSettings.Window.Position.Value;
 
-            // persist: false applies the window settings without saving them.
-            configuration.SetSettingsWindow(setSettings.Window, persist: false);
+            // contentSettings: true holds the window settings in memory without saving them.
+            configuration.SetSettingsWindow(setSettings.Window, contentSettings: true);
 
             messageHub.Publish(new SettingsWindowChanged(screenChange));
         }

@@ -1,0 +1,8 @@
+using DesktopBroadcaster.Client.Events.Notifications.Internal;
+
+namespace DesktopBroadcaster.Client.Dto.Notifications
+{
+	internal class WakeUp : INotificationPayload
+	{
+	}
+}

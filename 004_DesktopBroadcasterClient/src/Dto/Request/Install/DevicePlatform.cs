@@ -1,0 +1,7 @@
+namespace DesktopBroadcaster.Client.Dto.Request.Install
+{
+	internal enum DevicePlatform
+	{
+		WINDOWS
+	}
+}

@@ -1,0 +1,8 @@
+namespace DesktopBroadcaster.Client.Dto.Request.Install
+{
+	internal enum DeviceType
+	{
+		DESKTOP,
+		WINDOWS
+	}
+}

@@ -1,0 +1,6 @@
+namespace DesktopBroadcaster.Client.Dto.Response
+{
+	internal class HelloResponse
+	{
+	}
+}

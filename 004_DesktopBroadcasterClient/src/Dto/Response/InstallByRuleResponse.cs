@@ -1,0 +1,7 @@
+namespace DesktopBroadcaster.Client.Dto.Response
+{
+	internal class InstallByRuleResponse
+	{
+		public string DeviceId { get; set; }
+	}
+}

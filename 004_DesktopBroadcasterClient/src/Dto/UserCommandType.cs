@@ -1,0 +1,7 @@
+namespace DesktopBroadcaster.Client.Dto
+{
+	internal enum UserCommandType
+	{
+		SET_SETTINGS
+	}
+}

@@ -1,0 +1,7 @@
+namespace DesktopBroadcaster.Client.Dto
+{
+	internal class UserCommandWrapper
+	{
+		public string Json { get; set; }
+	}
+}

@@ -1,0 +1,7 @@
+namespace DesktopBroadcaster.Client.Events.Internal
+{
+	internal class MessageReceived
+	{
+		public string Text { get; set; }
+	}
+}

@@ -1,0 +1,6 @@
+namespace DesktopBroadcaster.Client.Events.Notifications.Internal
+{
+	internal interface INotificationPayload
+	{
+	}
+}

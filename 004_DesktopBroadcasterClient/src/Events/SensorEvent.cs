@@ -1,0 +1,7 @@
+namespace DesktopBroadcaster.Client.Events
+{
+	public class SensorEvent
+	{
+		public string SensorData { get; set; }
+	}
+}

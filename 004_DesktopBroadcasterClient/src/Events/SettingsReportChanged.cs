@@ -1,0 +1,6 @@
+namespace DesktopBroadcaster.Client.Events
+{
+	public class SettingsReportChanged
+	{
+	}
+}

@@ -1,0 +1,7 @@
+namespace DesktopBroadcaster.Client.Events
+{
+	public class ShowToastMessage
+	{
+		public string Message { get; set; }
+	}
+}

@@ -1,0 +1,7 @@
+namespace DesktopBroadcaster.Client.Events
+{
+	public class Snapshot
+	{
+		public byte[] Image { get; set; }
+	}
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace DesktopBroadcaster.Client.Exceptions
+{
+	internal class DeviceApiUnavailableException : Exception
+	{
+		public DeviceApiUnavailableException(string uri) : base($"Device API is unavailable [{uri}]")
+		{
+		}
+	}
+}

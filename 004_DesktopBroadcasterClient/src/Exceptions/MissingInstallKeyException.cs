@@ -1,0 +1,9 @@
+namespace DesktopBroadcaster.Client.Exceptions
+{
+	internal class MissingInstallKeyException : FatalException
+	{
+		public MissingInstallKeyException() : base("Install key is missing")
+		{
+		}
+	}
+}

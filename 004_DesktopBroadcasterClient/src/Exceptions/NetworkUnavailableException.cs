@@ -1,0 +1,11 @@
+using System;
+
+namespace DesktopBroadcaster.Client.Exceptions
+{
+	internal class NetworkUnavailableException : Exception
+	{
+		public NetworkUnavailableException(string host) : base($"Network is unavailable [{host}]")
+		{
+		}
+	}
+}

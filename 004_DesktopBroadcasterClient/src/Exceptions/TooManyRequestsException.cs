@@ -1,0 +1,11 @@
+using System;
+
+namespace DesktopBroadcaster.Client.Exceptions
+{
+	internal class TooManyRequestsException : Exception
+	{
+		public TooManyRequestsException() : base("Too many requests")
+		{
+		}
+	}
+}

@@ -1,0 +1,8 @@
+using DesktopBroadcaster.Common;
+
+namespace DesktopBroadcaster.Client
+{
+	internal interface IDeviceService : IModule
+	{
+	}
+}

@@ -1,0 +1,7 @@
+namespace DesktopBroadcaster.Client
+{
+	internal interface INotificationService
+	{
+		void ProcessJson(string json);
+	}
+}
