@@ -35,7 +35,13 @@ namespace DesktopBroadcaster
             };
 
             var deviceService = Compose(new Configuration(), new MessageHub.MessageHub(), cancellation);
-            deviceService.Start(cancellation.TokenSource.Token).GetAwaiter().GetResult();
+            try
+            {
+                deviceService.Start(cancellation.TokenSource.Token).GetAwaiter().GetResult();
+            }
+            catch (OperationCanceledException)
+            {
+            }
 
             DependencyInjector.Exit();
         }

@@ -62,6 +62,7 @@ device.MapPost("/emergency/{id}/{state}", (string id, bool state) =>
 {
     if (!devices.TryGetValue(id, out var d)) return Error(404, "Device not found.");
     d.EmergencyState = state;
+    d.EmergencyCalls++;
     return Results.Ok();
 });
 device.MapPost("/uploadLog/{id}/{subscriptionId}", async (string id, string subscriptionId, bool zipped, HttpRequest request) =>
@@ -178,6 +179,7 @@ class Device(string id)
     public bool EmergencyState { get; set; }
     public string LicenseType { get; set; } = "PROFESSIONAL";
     public int Registrations { get; set; }
+    public int EmergencyCalls { get; set; }
     public ConcurrentBag<string> Subscriptions { get; } = new();
     public ConcurrentBag<LogUpload> LogUploads { get; } = new();
     public ConcurrentBag<int> PreviewSizes { get; } = new();
