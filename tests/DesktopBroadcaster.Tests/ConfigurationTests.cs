@@ -6,6 +6,7 @@ using Xunit;
 
 namespace DesktopBroadcaster.Tests
 {
+    [Collection("Sandbox")]
     public class ConfigurationTests : SandboxTest
     {
         private const string SetupJson = "{\"INSTALL\": {\"URL\": \"http://127.0.0.1:1\", \"KEY\": \"key\", \"FORCE\": \"true\"}, \"WINDOW\": {\"POSITION\": \"Docked\", \"ALWAYSONTOP\": \"true\", \"SIZE\": {\"WIDTH\": \"wide\", \"HEIGHT\": \"300\"}}}";

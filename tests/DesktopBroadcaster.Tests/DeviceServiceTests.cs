@@ -10,6 +10,7 @@ using Xunit;
 
 namespace DesktopBroadcaster.Tests
 {
+    [Collection("Sandbox")]
     public class DeviceServiceTests : SandboxTest
     {
         [Fact]

@@ -8,6 +8,7 @@ using System.Net.Http;
 using System.Net.Sockets;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -16,8 +17,6 @@ using DesktopBroadcaster.Common;
 using DesktopBroadcaster.Config;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-
-[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace DesktopBroadcaster.Tests
 {
@@ -33,10 +32,18 @@ namespace DesktopBroadcaster.Tests
         {
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "config"));
             Directory.SetCurrentDirectory(Directory.CreateDirectory(Path.Combine(Root, "work")).FullName);
-            AppDomain.CurrentDomain.ProcessExit += (sender, e) => Directory.Delete(Root, true);
         }
 
         protected SandboxTest()
+        {
+            Clean();
+        }
+
+        /// <summary>
+        /// Apart from the constructor, since Mono may initialize Constants when it compiles a method that reads it.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void Clean()
         {
             if (Directory.Exists(Constants.ApplicationDataFoler)) Directory.Delete(Constants.ApplicationDataFoler, true);
             File.Delete("setup.json");
@@ -50,6 +57,16 @@ namespace DesktopBroadcaster.Tests
                 if (value != null) return value;
             }
             throw new TimeoutException();
+        }
+    }
+
+    [Xunit.CollectionDefinition("Sandbox")]
+    public class SandboxCollection : Xunit.ICollectionFixture<SandboxCollection>, IDisposable
+    {
+        public void Dispose()
+        {
+            Directory.SetCurrentDirectory(Path.GetTempPath());
+            Directory.Delete(SandboxTest.Root, true);
         }
     }
 
