@@ -29,7 +29,7 @@ namespace DesktopBroadcaster.Tests
 
         public void Dispose()
         {
-            if (!process.HasExited) process.Kill();
+            if (process?.HasExited == false) process.Kill();
         }
 
         private string Logged(string text) => Eventually(() => { lock (output) return output.ToString().Contains(text) ? text : null; });
