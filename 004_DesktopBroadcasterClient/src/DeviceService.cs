@@ -151,7 +151,23 @@ namespace DesktopBroadcaster.Client
                         Log.Info($"Wait [{WaitSecondsBeforeReinstall} seconds] before forcing re-install");
 
                         await Task.Delay(TimeSpan.FromSeconds(WaitSecondsBeforeReinstall), cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
-                        await Install(deviceInfo, cancellationToken, skipCheck: true).ConfigureAwait(continueOnCapturedContext: false);
+
+                        // A failed re-install is handled like a failed pass, so the loop goes on
+                        // retrying and the next Register finds the device missing again.
+                        try
+                        {
+                            await Install(deviceInfo, cancellationToken, skipCheck: true).ConfigureAwait(continueOnCapturedContext: false);
+                        }
+                        catch (FatalException fe)
+                        {
+                            Log.Error(fe);
+
+                            break;
+                        }
+                        catch (Exception e) when (!(e is OperationCanceledException))
+                        {
+                            Log.Error(e);
+                        }
                     }
                 }
                 catch (TooManyRequestsException tmre)

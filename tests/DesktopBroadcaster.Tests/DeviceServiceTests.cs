@@ -196,8 +196,11 @@ namespace DesktopBroadcaster.Tests
                 device.Configuration.Settings.Server.Url = "http://127.0.0.1:1";
                 device.Configuration.Settings.Client.DeviceId = "forgotten";
                 device.Configuration.Settings.Install.Force = true;
+                device.Configuration.Settings.Install.Key = "wrong";
                 device.Start();
 
+                device.Next<ConnectionFailed>();
+                device.Configuration.Settings.Install.Key = DeviceServer.InstallKey;
                 device.Next<Registered>();
                 Assert.NotEqual("forgotten", device.Id);
                 Assert.Equal(server.Url, device.Configuration.Settings.Server.Url);
