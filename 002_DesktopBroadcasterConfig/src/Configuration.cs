@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using Config.Net;
 using DesktopBroadcaster.Config.Dto;
@@ -94,7 +95,7 @@ namespace DesktopBroadcaster.Config
 
         public bool ApplySetupConfiguration()
         {
-            var installFolder = string.Empty;
+            var installFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             var setup = GetSetupConfiguration(installFolder);
             var newConfigHash = setup.Hash;
             if (Settings.Install.Hash != newConfigHash)

@@ -9,12 +9,16 @@ namespace DesktopBroadcaster.Tests
     [Collection("Sandbox")]
     public class ConfigurationTests : SandboxTest
     {
+        /// <summary>
+        /// Beside the program, while the tests run in another working folder.
+        /// </summary>
+        internal static readonly string SetupFile = Path.Combine(Output.FullName, "setup.json");
         private const string SetupJson = "{\"INSTALL\": {\"URL\": \"http://127.0.0.1:1\", \"KEY\": \"key\", \"FORCE\": \"true\"}, \"WINDOW\": {\"POSITION\": \"Docked\", \"ALWAYSONTOP\": \"true\", \"SIZE\": {\"WIDTH\": \"wide\", \"HEIGHT\": \"300\"}}}";
 
         [Fact]
         public void SetupFileIsAppliedOncePerChangeOfItsContent()
         {
-            File.WriteAllText("setup.json", SetupJson);
+            File.WriteAllText(SetupFile, SetupJson);
             var configuration = new Configuration();
 
             Assert.True(configuration.ApplySetupConfiguration());
@@ -31,7 +35,7 @@ namespace DesktopBroadcaster.Tests
             Assert.False(new Configuration().ApplySetupConfiguration());
             Assert.Equal("changed since", new Configuration().Settings.Install.Key);
 
-            File.WriteAllText("setup.json", "{\"INSTALL\": {\"URL\": \"http://127.0.0.1:2\"}}");
+            File.WriteAllText(SetupFile, "{\"INSTALL\": {\"URL\": \"http://127.0.0.1:2\"}}");
             Assert.True(configuration.ApplySetupConfiguration());
             Assert.Equal("http://127.0.0.1:2", settings.Install.Url);
             Assert.Null(settings.Install.Key);
@@ -64,19 +68,19 @@ namespace DesktopBroadcaster.Tests
         [Fact]
         public void SetupFileIsWrittenEncryptedAndAppliedFromThere()
         {
-            var setup = new Configuration().GetSetupConfiguration(Directory.GetCurrentDirectory());
+            var setup = new Configuration().GetSetupConfiguration(Output.FullName);
             Assert.True(setup.Write(Constants.Session.Install.Key, "written"));
             Assert.False(setup.Write(Constants.Session.Install.Key, "written"));
             Assert.False(setup.Write(Constants.Session.Install.Url, " "));
             Assert.Equal("written", setup.Read(Constants.Session.Install.Key));
-            Assert.DoesNotContain("written", File.ReadAllText("setup.json"));
+            Assert.DoesNotContain("written", File.ReadAllText(SetupFile));
 
             var configuration = new Configuration();
             Assert.True(configuration.ApplySetupConfiguration());
             Assert.Equal("written", configuration.Settings.Install.Key);
 
             setup.Clear();
-            Assert.Null(new Configuration().GetSetupConfiguration(Directory.GetCurrentDirectory()).Read(Constants.Session.Install.Key));
+            Assert.Null(new Configuration().GetSetupConfiguration(Output.FullName).Read(Constants.Session.Install.Key));
         }
 
         [Fact]

@@ -20,7 +20,7 @@ using Newtonsoft.Json.Linq;
 namespace DesktopBroadcaster.Tests
 {
     /// <summary>
-    /// Keeps the settings, logs and setup file of the run in a temporary folder; each test starts with none.
+    /// Keeps the settings and logs of the run in a temporary folder; each test starts with none, and with no setup file.
     /// </summary>
     public abstract class SandboxTest
     {
@@ -45,7 +45,7 @@ namespace DesktopBroadcaster.Tests
         private static void Clean()
         {
             if (Directory.Exists(Constants.ApplicationDataFoler)) Directory.Delete(Constants.ApplicationDataFoler, true);
-            File.Delete("setup.json");
+            File.Delete(ConfigurationTests.SetupFile);
         }
 
         internal static T Eventually<T>(Func<T> probe) where T : class
@@ -66,6 +66,7 @@ namespace DesktopBroadcaster.Tests
         {
             Directory.SetCurrentDirectory(Path.GetTempPath());
             Directory.Delete(SandboxTest.Root, true);
+            File.Delete(ConfigurationTests.SetupFile);
         }
     }
 
