@@ -9,10 +9,6 @@ namespace DesktopBroadcaster.Tests
     [Collection("Sandbox")]
     public class ConfigurationTests : SandboxTest
     {
-        /// <summary>
-        /// Beside the program, while the tests run in another working folder.
-        /// </summary>
-        internal static readonly string SetupFile = Path.Combine(Output.FullName, "setup.json");
         private const string SetupJson = "{\"INSTALL\": {\"URL\": \"http://127.0.0.1:1\", \"KEY\": \"key\", \"FORCE\": \"true\"}, \"WINDOW\": {\"POSITION\": \"Docked\", \"ALWAYSONTOP\": \"true\", \"SIZE\": {\"WIDTH\": \"wide\", \"HEIGHT\": \"300\"}}}";
 
         [Fact]

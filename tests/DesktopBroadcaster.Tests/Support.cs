@@ -27,6 +27,11 @@ namespace DesktopBroadcaster.Tests
         internal static readonly string Root = Path.Combine(Path.GetTempPath(), "desktopbroadcaster-tests-" + Guid.NewGuid().ToString("N"));
         internal static readonly DirectoryInfo Output = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
 
+        /// <summary>
+        /// Beside the program, while the tests run in another working folder.
+        /// </summary>
+        internal static readonly string SetupFile = Path.Combine(Output.FullName, "setup.json");
+
         static SandboxTest()
         {
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "config"));
@@ -45,7 +50,7 @@ namespace DesktopBroadcaster.Tests
         private static void Clean()
         {
             if (Directory.Exists(Constants.ApplicationDataFoler)) Directory.Delete(Constants.ApplicationDataFoler, true);
-            File.Delete(ConfigurationTests.SetupFile);
+            File.Delete(SetupFile);
         }
 
         internal static T Eventually<T>(Func<T> probe) where T : class
@@ -66,7 +71,7 @@ namespace DesktopBroadcaster.Tests
         {
             Directory.SetCurrentDirectory(Path.GetTempPath());
             Directory.Delete(SandboxTest.Root, true);
-            File.Delete(ConfigurationTests.SetupFile);
+            File.Delete(SandboxTest.SetupFile);
         }
     }
 
