@@ -31,7 +31,7 @@ namespace DesktopBroadcaster.Config
         {
             IConfigStore memoryStore = new MemoryConfigStore(ref this.contentSettings);
             IConfigStore memoryContentStore = new MemoryConfigStore(ref this.contentSettings, canWrite: true);
-            IConfigStore encryptedFileStore = new EncryptedFileConfigStore(Path.Combine(Constants.ApplicationDataFoler, SettingsFileName), EncryptionKey);
+            IConfigStore encryptedFileStore = new EncryptedFileConfigStore(Path.Combine(Constants.ApplicationDataFolder, SettingsFileName), EncryptionKey);
             Settings = new ConfigurationBuilder<ISettings>().UseCommandLineArgs().UseConfigStore(memoryStore).UseConfigStore(encryptedFileStore).Build();
             ContentSettings = new ConfigurationBuilder<ISettings>().UseConfigStore(memoryContentStore).Build();
         }

@@ -16,8 +16,8 @@ namespace DesktopBroadcaster.Config
 
         public const string CefLogFilePrefix = "debug";
         public static readonly string ApplicationShortName = ApplicationName.Replace(" ", string.Empty);
-        public static readonly string ApplicationDataFoler = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ApplicationShortName);
-        public static readonly string CefDataFolder = Path.Combine(ApplicationDataFoler, "CEF");
+        public static readonly string ApplicationDataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ApplicationShortName);
+        public static readonly string CefDataFolder = Path.Combine(ApplicationDataFolder, "CEF");
         public static readonly string CefCachePath = Path.Combine(CefDataFolder, "Cache");
         public static readonly ArchType ApplicationTargetPlatform = IntPtr.Size == 4 ? ArchType.x86 : ArchType.x64;
 

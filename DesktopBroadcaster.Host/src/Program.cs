@@ -68,7 +68,7 @@ namespace DesktopBroadcaster
             layout.ActivateOptions();
             var console = new ConsoleAppender { Layout = layout };
             console.ActivateOptions();
-            var file = new FileAppender { File = Path.Combine(Constants.ApplicationDataFoler, "DesktopBroadcaster.log"), Layout = layout };
+            var file = new FileAppender { File = Path.Combine(Constants.ApplicationDataFolder, "DesktopBroadcaster.log"), Layout = layout };
             file.ActivateOptions();
             BasicConfigurator.Configure(console, file);
             ((Hierarchy)LogManager.GetRepository()).Root.Level = Level.Debug;

@@ -46,7 +46,7 @@ namespace DesktopBroadcaster.Tests
             configuration.SetSettingsWindow(new Config.Dto.Window { AlwaysOnTop = true, Size = new Config.Dto.Size { Width = 640 } }, contentSettings: true);
             configuration.SetSettingsReport(new Config.Dto.Report { SystemInfo = false });
 
-            var file = Path.Combine(Constants.ApplicationDataFoler, "settings.json");
+            var file = Path.Combine(Constants.ApplicationDataFolder, "settings.json");
             Assert.DoesNotContain("127.0.0.1", File.ReadAllText(file));
             Assert.True(configuration.Settings.Window.AlwaysOnTop);
             Assert.Equal(640, configuration.Settings.Window.Size.Width);

@@ -123,7 +123,7 @@ namespace DesktopBroadcaster.Tests
             using (var server = new DeviceServer())
             using (var device = new Device(server).Start())
             {
-                System.IO.File.WriteAllText(System.IO.Path.Combine(Config.Constants.ApplicationDataFoler, "DesktopBroadcaster.log"), "application");
+                System.IO.File.WriteAllText(System.IO.Path.Combine(Config.Constants.ApplicationDataFolder, "DesktopBroadcaster.log"), "application");
                 System.IO.File.WriteAllText(System.IO.Path.Combine(Config.Constants.CefDataFolder, "debug-1.log"), "browser");
                 device.Subscribed(server);
 

@@ -49,7 +49,7 @@ namespace DesktopBroadcaster.Tests
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void Clean()
         {
-            if (Directory.Exists(Constants.ApplicationDataFoler)) Directory.Delete(Constants.ApplicationDataFoler, true);
+            if (Directory.Exists(Constants.ApplicationDataFolder)) Directory.Delete(Constants.ApplicationDataFolder, true);
             File.Delete(SetupFile);
         }
 

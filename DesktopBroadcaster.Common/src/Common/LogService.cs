@@ -79,7 +79,7 @@ namespace DesktopBroadcaster.Common
         /// </summary>
         public async Task<byte[]> ZipLogFiles(CancellationToken cancellationToken)
         {
-            DirectoryInfo directory = new DirectoryInfo(Constants.ApplicationDataFoler);
+            DirectoryInfo directory = new DirectoryInfo(Constants.ApplicationDataFolder);
             FileInfo[] appLogs = directory.GetFiles(logPattern);
             DirectoryInfo directory1 = new DirectoryInfo(Constants.CefDataFolder);
             FileInfo[] cefLogs = directory1.GetFiles(logPattern);
