@@ -78,7 +78,7 @@ namespace DesktopBroadcaster.Client
 		{
 			// The 20 s timeout applies only to the connect; the outer token cancels the connect
 			// and the heartbeats as well.
-			using (var wsConnectTimeout = new CancellationTokenSource((TimeSpan.FromSeconds(websocketTimeoutInSeconds))))
+			using (var wsConnectTimeout = new CancellationTokenSource(TimeSpan.FromSeconds(websocketTimeoutInSeconds)))
 			using (var wsConnectTimeoutRegistration = cancellationToken.Register(() => wsConnectTimeout.Cancel()))
 			using (var heartbeatCancel = new CancellationTokenSource())
 			using (var heartbeatCancelRegistration = cancellationToken.Register(() => heartbeatCancel.Cancel()))
@@ -161,8 +161,7 @@ namespace DesktopBroadcaster.Client
 							switch (wsResult.MessageType)
 							{
 								case WebSocketMessageType.Text:
-									var json = Encoding.UTF8.GetString(memoryStream.ToArray());
-									messageSubject.OnNext(new MessageReceived { Text = json });
+									messageSubject.OnNext(new MessageReceived { Text = Encoding.UTF8.GetString(memoryStream.ToArray()) });
 									break;
 								case WebSocketMessageType.Binary:
 									Log.Warn("Websocket binary message is not supported!");
@@ -215,7 +214,7 @@ namespace DesktopBroadcaster.Client
 
 			// RabbitMQ's STOMP plugin uses '.' as the topic separator, other brokers '/'. Example:
 			// /topic/device.command.abc for RabbitMQ.
-			var destination = string.Format("/topic/device{0}command{0}{1}", (rabbitMqServer) ? "." : "/", deviceId);
+			var destination = string.Format("/topic/device{0}command{0}{1}", rabbitMqServer ? "." : "/", deviceId);
 			var subscribeFrame = string.Format("SUBSCRIBE\nid:sub-0\ndestination:{0}\n\n\0", destination);
 
 			Log.DebugFormat(">>> {0}", subscribeFrame);
@@ -233,7 +232,7 @@ namespace DesktopBroadcaster.Client
 			// Send period pairs our cx with the server's sy; receive pairs our cy with the
 			// server's sx, as STOMP 1.1 negotiates.
 			StartHeartbeatSend(websocketClient, clientHeartbeat[0], serverHeartbeat[1], cancellationToken);
-			StartHeartbeatRecieve(websocketClient, clientHeartbeat[1], serverHeartbeat[0], cancellationToken);
+			StartHeartbeatReceive(websocketClient, clientHeartbeat[1], serverHeartbeat[0], cancellationToken);
 		}
 
 		/// <summary>
@@ -279,8 +278,7 @@ namespace DesktopBroadcaster.Client
 			}
 			catch (Exception exception)
 			{
-				var message = String.Format("Unable to parse heartbeat response [{0}]", heartbeatResponse);
-				Log.Warn(message, exception);
+				Log.Warn(String.Format("Unable to parse heartbeat response [{0}]", heartbeatResponse), exception);
 			}
 
 			return serverHeartbeat;
@@ -347,7 +345,7 @@ namespace DesktopBroadcaster.Client
 			}, TaskCreationOptions.LongRunning);
 		}
 
-		private void StartHeartbeatRecieve(ClientWebSocket websocketClient, long client, long server, CancellationToken cancellationToken)
+		private void StartHeartbeatReceive(ClientWebSocket websocketClient, long client, long server, CancellationToken cancellationToken)
 		{
 			if (client == 0 || server == 0)
 			{
@@ -359,7 +357,7 @@ namespace DesktopBroadcaster.Client
 				var heartbeatInterval = Math.Max(client, server);
 				// Three missed intervals are tolerated before the link counts as dead: 10000 ms
 				// gives 30000 ms.
-				var tolerancy = heartbeatInterval * 3;
+				var tolerance = heartbeatInterval * 3;
 				Log.DebugFormat("Should receive heartbeat in every [{0} milliseconds]", heartbeatInterval);
 
 				try
@@ -375,7 +373,7 @@ namespace DesktopBroadcaster.Client
 							Log.WarnFormat("Difference between the date of the last message received and now is negative [{0} milliseconds], set last message to now", diff);
 							lastMessageReceived = DateTime.UtcNow;
 						}
-						else if (diff > tolerancy)
+						else if (diff > tolerance)
 						{
 							Log.WarnFormat("Did not receive heartbeat for [{0} milliseconds]", diff);
 							messageHub.Publish(new WebsocketError());

@@ -63,7 +63,7 @@ namespace DesktopBroadcaster.Client
 					payload = data.ToObject<SetSettings>();
 					break;
 				case NotificationType.SHOW_TOAST_MESSAGE:
-					payload = data.ToObject<ShowToastMessage >();
+					payload = data.ToObject<ShowToastMessage>();
 					break;
 				case NotificationType.SNOOZE:
 					payload = data.ToObject<Snooze>();
