@@ -396,18 +396,18 @@ namespace DesktopBroadcaster.Client
             {
                 try
                 {
-                    var customAssetTimes = new List<Common.Events.Dto.CustomAssetTime>();
+                    var customAssetTimes = new List<CustomAssetTime>();
                     // Entries with the same device, asset and asset name are merged. Example: two
                     // entries with display times 2.5 and 3.0 and one impression each become one
                     // entry with 5.5 and 2.
                     customAssetTimes.AddRange(customAssetTimeBatch.CustomAssetTimes.GroupBy(customAsset => new { customAsset.DeviceId, customAsset.AssetId, customAsset.AssetName }).Select(
-                        group => new Common.Events.Dto.CustomAssetTime
+                        group => new CustomAssetTime
                         {
                             DeviceId = group.Key.DeviceId,
                             AssetId = group.Key.AssetId,
                             AssetName = group.Key.AssetName,
-                            DisplayTime = group.Aggregate(0.0, (res, groupedAsset) => res += groupedAsset.DisplayTime),
-                            Impressions = group.Aggregate(0, (res, groupedAsset) => res += groupedAsset.Impressions)
+                            DisplayTime = group.Aggregate(0.0, (res, groupedAsset) => res + groupedAsset.DisplayTime),
+                            Impressions = group.Aggregate(0, (res, groupedAsset) => res + groupedAsset.Impressions)
                         }));
 
                     await CustomAssetTimeBatch(customAssetTimes, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
@@ -418,7 +418,7 @@ namespace DesktopBroadcaster.Client
                 }
             });
 
-        private async Task CustomAssetTimeBatch(ICollection<Common.Events.Dto.CustomAssetTime> customAssets, CancellationToken cancellationToken)
+        private async Task CustomAssetTimeBatch(ICollection<CustomAssetTime> customAssets, CancellationToken cancellationToken)
         {
             ContentRestClient contentRestClient = new ContentRestClient(configuration.ContentApiUri);
 
