@@ -38,8 +38,7 @@ namespace DesktopBroadcaster.Config
 
         public SetupConfig GetSetupConfiguration(string installFolder)
         {
-            var encryptedIni = new SetupConfig(Path.Combine(installFolder, SetupFileName), EncryptionKey);
-            return encryptedIni;
+            return new SetupConfig(Path.Combine(installFolder, SetupFileName), EncryptionKey);
         }
 
         public bool ClearContentSettings()

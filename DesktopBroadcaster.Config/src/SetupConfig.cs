@@ -33,7 +33,7 @@ namespace DesktopBroadcaster.Config
             var currentValue = this.Read(key);
             if (value.Equals(currentValue)) return false;
             encryptedStore.Write(key, value);
-            encryptedStore.Write(LastModifiedKey, System.DateTime.UtcNow.ToString());
+            encryptedStore.Write(LastModifiedKey, DateTime.UtcNow.ToString());
             return true;
         }
 

@@ -91,7 +91,7 @@ namespace DesktopBroadcaster.Config.Stores
             {
                 JToken valueToRemove = current[lastPart];
 
-                if (valueToRemove is JValue jv)
+                if (valueToRemove is JValue)
                 {
                     valueToRemove.Parent.Remove();
                 }
@@ -149,7 +149,6 @@ namespace DesktopBroadcaster.Config.Stores
         private byte[] Encrypt(string key, string plainText)
         {
             byte[] iv = new byte[16];
-            byte[] array;
 
             using (Aes aes = Aes.Create())
             {
@@ -160,18 +159,17 @@ namespace DesktopBroadcaster.Config.Stores
 
                 using (MemoryStream memoryStream = new MemoryStream())
                 {
-                    using (CryptoStream cryptoStream = new CryptoStream((Stream)memoryStream, encryptor, CryptoStreamMode.Write))
+                    using (CryptoStream cryptoStream = new CryptoStream(memoryStream, encryptor, CryptoStreamMode.Write))
                     {
-                        using (StreamWriter streamWriter = new StreamWriter((Stream)cryptoStream))
+                        using (StreamWriter streamWriter = new StreamWriter(cryptoStream))
                         {
                             streamWriter.Write(plainText);
                         }
 
-                        array = memoryStream.ToArray();
+                        return memoryStream.ToArray();
                     }
                 }
             }
-            return array;
         }
         private string Decrypt(string key, byte[] data)
         {
@@ -186,9 +184,9 @@ namespace DesktopBroadcaster.Config.Stores
 
                 using (MemoryStream memoryStream = new MemoryStream(data))
                 {
-                    using (CryptoStream cryptoStream = new CryptoStream((Stream)memoryStream, decryptor, CryptoStreamMode.Read))
+                    using (CryptoStream cryptoStream = new CryptoStream(memoryStream, decryptor, CryptoStreamMode.Read))
                     {
-                        using (StreamReader streamReader = new StreamReader((Stream)cryptoStream))
+                        using (StreamReader streamReader = new StreamReader(cryptoStream))
                         {
                             return streamReader.ReadToEnd();
                         }
