@@ -27,7 +27,7 @@ namespace DesktopBroadcaster.Common
         public string RotateCefLogs()
         {
             // The name is built from UTC time, and the K format appends Z for UTC.
-            string newCefLogPath = Path.Combine(Constants.CefDataFolder, "debug-" + DateTime.UtcNow.ToString("yyyyMMdd-HHmmssK") + ".log");
+            string newCefLogPath = Path.Combine(Constants.CefDataFolder, Constants.CefLogFilePrefix + "-" + DateTime.UtcNow.ToString("yyyyMMdd-HHmmssK") + ".log");
             try
             {
                 DirectoryInfo directory = new DirectoryInfo(Constants.CefDataFolder);
@@ -79,10 +79,10 @@ namespace DesktopBroadcaster.Common
         /// </summary>
         public async Task<byte[]> ZipLogFiles(CancellationToken cancellationToken)
         {
-            DirectoryInfo directory = new DirectoryInfo(Constants.ApplicationDataFolder);
-            FileInfo[] appLogs = directory.GetFiles(logPattern);
-            DirectoryInfo directory1 = new DirectoryInfo(Constants.CefDataFolder);
-            FileInfo[] cefLogs = directory1.GetFiles(logPattern);
+            DirectoryInfo appDirectory = new DirectoryInfo(Constants.ApplicationDataFolder);
+            FileInfo[] appLogs = appDirectory.GetFiles(logPattern);
+            DirectoryInfo cefDirectory = new DirectoryInfo(Constants.CefDataFolder);
+            FileInfo[] cefLogs = cefDirectory.GetFiles(logPattern);
 
             FileInfo[] allLogs = new FileInfo[appLogs.Length + cefLogs.Length];
             appLogs.CopyTo(allLogs, 0);

@@ -27,10 +27,9 @@ namespace DesktopBroadcaster.Common
                 // A JSON document that is literally null gives a null config. The exception that
                 // follows is caught and logged.
                 Dto.Config config = JsonConvert.DeserializeObject<Dto.Config>(File.ReadAllText(Constants.Brand.ConfigJson));
-                string brand = config.Brand;
-                if (!string.IsNullOrWhiteSpace(brand))
+                if (!string.IsNullOrWhiteSpace(config.Brand))
                 {
-                    Brand = brand;
+                    Brand = config.Brand;
                 }
                 if (!string.IsNullOrWhiteSpace(config.Website))
                 {
