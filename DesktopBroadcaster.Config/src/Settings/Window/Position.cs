@@ -1,10 +1,10 @@
 namespace DesktopBroadcaster.Config.Settings.Window
 {
+    /// <summary>
+    /// Config.Net stores enum values by name, so renaming a member orphans saved settings.
+    /// </summary>
     public enum Position
     {
-        /// <summary>
-        /// Config.Net stores enum values by name, so renaming a member orphans saved settings.
-        /// </summary>
         Fix,
         Docked,
         Wallpaper

@@ -1,13 +1,13 @@
 namespace DesktopBroadcaster.Config.Settings.Window.Alignment
 {
+    /// <summary>
+    /// Member names mirror Horizontal; keep both enums in step when adding values.
+    /// </summary>
     public enum Vertical
     {
         Top,
         Center,
         Bottom,
-        /// <summary>
-        /// Member names mirror Horizontal; keep both enums in step when adding values.
-        /// </summary>
         Stretch
     }
 }
